@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace CausticsGeneratorGUI
+{
+    public partial class App : Application
+    {
+    }
+}
