@@ -234,12 +234,14 @@ namespace CausticsGeneratorGUI.CausticsGenerator
                         renderProcess.Process = process;
                         SystemAbstraction.RunOnUiThread((object _sender, EventArgs _e) => { OnRenderBegun(renderProcess.Frame); });
 
-                        // The process is registered before Start so the output handler can match
-                        // even its first lines.
+                        process.Start();
+
+                        // The process is registered only once it has started, so a failed launch
+                        // leaves nothing behind; output is read from BeginOutputReadLine on, so the
+                        // handler still matches its first lines.
                         lock (renderProcesses)
                             renderProcesses.Add(renderProcess);
 
-                        process.Start();
                         process.BeginOutputReadLine();
                         process.BeginErrorReadLine();
 

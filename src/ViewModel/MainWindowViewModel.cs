@@ -272,7 +272,17 @@ namespace CausticsGeneratorGUI.ViewModel
             XmlSerializer serializer = new XmlSerializer(typeof(ProjectSerializer));
             // DTD processing is prohibited so a project file cannot pull in external entities.
             XmlReader reader = new XmlTextReader(fileStream) { DtdProcessing = DtdProcessing.Prohibit };
-            if (serializer.CanDeserialize(reader))
+            bool isProject;
+            try
+            {
+                isProject = serializer.CanDeserialize(reader);
+            }
+            catch (XmlException)
+            {
+                // Not XML at all
+                isProject = false;
+            }
+            if (isProject)
             {
                 ProjectSerializer project = new ProjectSerializer();
                 project = (ProjectSerializer)serializer.Deserialize(reader);
@@ -345,12 +355,15 @@ namespace CausticsGeneratorGUI.ViewModel
 
         #region Main Events
         /// <summary>
-        /// The frames view is refreshed both before and after the count change.
+        /// The frames view is refreshed both before and after the count change. A selected frame
+        /// that no longer exists gives way to frame 1.
         /// </summary>
         private void CausticsParameters_FrameCountChanged(CausticsParameters parameters)
         {
             OnRefreshFramesView();
             FrameStorage.SetFrameCount(parameters.FrameCount);
+            if (SelectedFrameNumber > FrameStorage.Count)
+                FramesView_SelectionChanged(FrameStorage[0]);
             OnRefreshFramesView();
         }
 
