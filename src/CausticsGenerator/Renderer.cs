@@ -145,7 +145,7 @@ namespace CausticsGeneratorGUI.CausticsGenerator
                 }
                 if (e.Data.Contains("Error: "))
                 {
-                    OnError(renderProcess.Process, e.Data.Substring("Error: ".Length));
+                    OnError(renderProcess.Process, e.Data.Substring(e.Data.IndexOf("Error: ") + "Error: ".Length));
                 }
             }
         }
@@ -205,7 +205,8 @@ namespace CausticsGeneratorGUI.CausticsGenerator
 
             Thread thread = new Thread(() =>
             {
-                RenderThreadsInProgressCount++;
+                Interlocked.Increment(ref RenderThreadsInProgressCount);
+                RenderProcess renderProcess = null;
                 try
                 {
                     using (Process process = new Process())
@@ -227,7 +228,7 @@ namespace CausticsGeneratorGUI.CausticsGenerator
                         process.EnableRaisingEvents = false;
                         process.OutputDataReceived += RenderProcess_OutputDataReceived;
 
-                        RenderProcess renderProcess = new RenderProcess();
+                        renderProcess = new RenderProcess();
                         renderProcess.Frame.FrameNr = frameNumber;
                         renderProcess.Frame.IsRendering = true;
                         renderProcess.Frame.IsValid = false;
@@ -263,19 +264,23 @@ namespace CausticsGeneratorGUI.CausticsGenerator
                         // The frame is copied to a local because renderProcess is set to null
                         // before the queued UI callback runs.
                         AnimationFrame frame = renderProcess.Frame;
-                        SystemAbstraction.RunOnUiThread((object _sender, EventArgs _e) => { RenderThreadsInProgressCount--; OnRenderComplete(frame); });
+                        SystemAbstraction.RunOnUiThread((object _sender, EventArgs _e) => { Interlocked.Decrement(ref RenderThreadsInProgressCount); OnRenderComplete(frame); });
 
                         renderProcess = null;
                     }
                 }
                 catch (Exception exp)
                 {
-                    RenderThreadsInProgressCount--;
+                    Interlocked.Decrement(ref RenderThreadsInProgressCount);
 
                     String errorStr = "Failed to launch external renderer CausticsGeneratorCmd.exe\n\n" + exp.Message.ToString();
                     SystemAbstraction.RunOnUiThread((object _sender, EventArgs _e) => { SystemAbstraction.ShowMessageBox(errorStr,
                                                                                                 "Caustics Generator",
                                                                                                 SystemAbstraction.MessageBoxButton.OK, SystemAbstraction.MessageBoxImage.Stop); });
+
+                    // The frame that RenderBegun reported rendering is completed, not valid.
+                    renderProcess.Frame.IsRendering = false;
+                    SystemAbstraction.RunOnUiThread((object _sender, EventArgs _e) => { OnRenderComplete(renderProcess.Frame); });
                 }
             });
             thread.Start();

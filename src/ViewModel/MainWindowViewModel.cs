@@ -285,10 +285,18 @@ namespace CausticsGeneratorGUI.ViewModel
             if (isProject)
             {
                 ProjectSerializer project = new ProjectSerializer();
-                project = (ProjectSerializer)serializer.Deserialize(reader);
-                project.SetData(this);
+                try
+                {
+                    project = (ProjectSerializer)serializer.Deserialize(reader);
+                    project.SetData(this);
+                }
+                catch (InvalidOperationException)
+                {
+                    // A project root whose content is malformed
+                    isProject = false;
+                }
             }
-            else
+            if (!isProject)
             {
                 // Not a valid save file
                 SystemAbstraction.ShowMessageBox("The file '" + filename + "' is not a valid Caustics Generator.", "Caustics Generator",
@@ -313,12 +321,21 @@ namespace CausticsGeneratorGUI.ViewModel
         {
             XmlSerializer serializer = new XmlSerializer(typeof(ProjectSerializer));
             XmlReader reader = new XmlTextReader(new StringReader(data)) { DtdProcessing = DtdProcessing.Prohibit };
-            if (serializer.CanDeserialize(reader))
+            try
             {
-                ProjectSerializer project = new ProjectSerializer();
-                project = (ProjectSerializer)serializer.Deserialize(reader);
-                project.SetData(this);
-                return true;
+                if (serializer.CanDeserialize(reader))
+                {
+                    ProjectSerializer project = new ProjectSerializer();
+                    project = (ProjectSerializer)serializer.Deserialize(reader);
+                    project.SetData(this);
+                    return true;
+                }
+            }
+            catch (XmlException)
+            {
+            }
+            catch (InvalidOperationException)
+            {
             }
             // Not a valid save file
             return false;
