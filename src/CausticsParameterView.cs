@@ -26,9 +26,9 @@ namespace CausticsGeneratorGUI
             {
                 // Written to the box and then pushed to the source, as the intensity handlers do.
                 this.outputTextBox.Text = saveFileDialog.FileName;
-                var bindingExpression1 = this.outputTextBox.GetBindingExpression(TextBox.TextProperty);
-                bindingExpression1.UpdateSource();
-                bindingExpression1.UpdateTarget();
+                var bindingExpression = this.outputTextBox.GetBindingExpression(TextBox.TextProperty);
+                bindingExpression.UpdateSource();
+                bindingExpression.UpdateTarget();
             }
         }
 
@@ -46,9 +46,9 @@ namespace CausticsGeneratorGUI
                 this.backgroundIntensity.Text = backgroundIntensity.ToString(CultureInfo.InvariantCulture);
                 // Text set from code is not pushed to the binding source until focus leaves the
                 // box, so push it now, then reread it so the box shows the source's value.
-                var bindingExpression2 = this.backgroundIntensity.GetBindingExpression(TextBox.TextProperty);
-                bindingExpression2.UpdateSource();
-                bindingExpression2.UpdateTarget();
+                var bindingExpression = this.backgroundIntensity.GetBindingExpression(TextBox.TextProperty);
+                bindingExpression.UpdateSource();
+                bindingExpression.UpdateTarget();
             }
             catch (Exception)
             {
@@ -64,9 +64,9 @@ namespace CausticsGeneratorGUI
                 // Clamps at zero: for example, 0.05 becomes 0 rather than -0.05.
                 backgroundIntensity = Math.Max(0, backgroundIntensity - 0.1f);
                 this.backgroundIntensity.Text = backgroundIntensity.ToString(CultureInfo.InvariantCulture);
-                var bindingExpression3 = this.backgroundIntensity.GetBindingExpression(TextBox.TextProperty);
-                bindingExpression3.UpdateSource();
-                bindingExpression3.UpdateTarget();
+                var bindingExpression = this.backgroundIntensity.GetBindingExpression(TextBox.TextProperty);
+                bindingExpression.UpdateSource();
+                bindingExpression.UpdateTarget();
             }
             catch (Exception)
             {

@@ -166,13 +166,13 @@ namespace CausticsGeneratorGUI
                 // Only the last six characters are read, so a leading alpha pair as in #80FF0000
                 // is ignored; fewer than six change nothing, and non-hex digits make byte.Parse
                 // throw.
-                string caughtstring = value.TrimStart(new char[] { '#' });
+                string hexDigits = value.TrimStart(new char[] { '#' });
 
-                if (caughtstring.Length >= 6)
+                if (hexDigits.Length >= 6)
                 {
-                    byte blue = byte.Parse(caughtstring.Substring(caughtstring.Length - 2, 2), System.Globalization.NumberStyles.HexNumber);
-                    byte green = byte.Parse(caughtstring.Substring(caughtstring.Length - 4, 2), System.Globalization.NumberStyles.HexNumber);
-                    byte red = byte.Parse(caughtstring.Substring(caughtstring.Length - 6, 2), System.Globalization.NumberStyles.HexNumber);
+                    byte blue = byte.Parse(hexDigits.Substring(hexDigits.Length - 2, 2), System.Globalization.NumberStyles.HexNumber);
+                    byte green = byte.Parse(hexDigits.Substring(hexDigits.Length - 4, 2), System.Globalization.NumberStyles.HexNumber);
+                    byte red = byte.Parse(hexDigits.Substring(hexDigits.Length - 6, 2), System.Globalization.NumberStyles.HexNumber);
 
                     // This write goes through OnColorChanged, which rebuilds the HSL state and
                     // resets Transparency to 0, since FromRgb gives alpha 255.
