@@ -190,9 +190,9 @@ namespace CausticsGeneratorGUI.CausticsGenerator
                          " --height " + parameters.Height.ToString() +
                          " --resolution " + parameters.Resolution.ToString() +
 
-                         " --bg_red " + ((float)(parameters.BackgroundColor.R) / 255.0f * parameters.BackgroundIntensity).ToString(System.Globalization.CultureInfo.InvariantCulture) +
-                         " --bg_green " + ((float)(parameters.BackgroundColor.G) / 255.0f * parameters.BackgroundIntensity).ToString(System.Globalization.CultureInfo.InvariantCulture) +
-                         " --bg_blue " + ((float)(parameters.BackgroundColor.B) / 255.0f * parameters.BackgroundIntensity).ToString(System.Globalization.CultureInfo.InvariantCulture) +
+                         " --bg_red " + (parameters.BackgroundColor.R / 255.0f * parameters.BackgroundIntensity).ToString(System.Globalization.CultureInfo.InvariantCulture) +
+                         " --bg_green " + (parameters.BackgroundColor.G / 255.0f * parameters.BackgroundIntensity).ToString(System.Globalization.CultureInfo.InvariantCulture) +
+                         " --bg_blue " + (parameters.BackgroundColor.B / 255.0f * parameters.BackgroundIntensity).ToString(System.Globalization.CultureInfo.InvariantCulture) +
                          " --start " + frameNumber.ToString() + " --end " + frameNumber.ToString() +
                          " --depth " + parameters.Depth.ToString(System.Globalization.CultureInfo.InvariantCulture) +
                          " --intensity " + parameters.Intensity.ToString(System.Globalization.CultureInfo.InvariantCulture) +
@@ -273,7 +273,7 @@ namespace CausticsGeneratorGUI.CausticsGenerator
                 {
                     Interlocked.Decrement(ref RenderThreadsInProgressCount);
 
-                    String errorStr = "Failed to launch external renderer CausticsGeneratorCmd.exe\n\n" + exp.Message.ToString();
+                    String errorStr = "Failed to launch external renderer CausticsGeneratorCmd.exe\n\n" + exp.Message;
                     SystemAbstraction.RunOnUiThread((object _sender, EventArgs _e) => { SystemAbstraction.ShowMessageBox(errorStr,
                                                                                                 "Caustics Generator",
                                                                                                 SystemAbstraction.MessageBoxButton.OK, SystemAbstraction.MessageBoxImage.Stop); });
