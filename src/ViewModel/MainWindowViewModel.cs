@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
-using System.IO.Pipes;
 using System.Linq;
-using System.Security.AccessControl;
-using System.Security.Principal;
 using System.Text;
 using System.Windows;
 using System.Xml;
@@ -284,10 +281,9 @@ namespace CausticsGeneratorGUI.ViewModel
             }
             if (isProject)
             {
-                ProjectSerializer project = new ProjectSerializer();
                 try
                 {
-                    project = (ProjectSerializer)serializer.Deserialize(reader);
+                    ProjectSerializer project = (ProjectSerializer)serializer.Deserialize(reader);
                     project.SetData(this);
                 }
                 catch (InvalidOperationException)
@@ -325,8 +321,7 @@ namespace CausticsGeneratorGUI.ViewModel
             {
                 if (serializer.CanDeserialize(reader))
                 {
-                    ProjectSerializer project = new ProjectSerializer();
-                    project = (ProjectSerializer)serializer.Deserialize(reader);
+                    ProjectSerializer project = (ProjectSerializer)serializer.Deserialize(reader);
                     project.SetData(this);
                     return true;
                 }
